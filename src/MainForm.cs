@@ -141,6 +141,9 @@ namespace TlsWorkbench
             {
                 return;
             }
+            // Mono's RichTextBox resets its formatting when its handle is created, which would drop
+            // the bold heading of the first topic, so the handle is created before any topic shows.
+            _ = helpText.Handle;
             InitializeHelp();
             // Defaults the target OS when the designer left no item selected.
             if (templateOs.SelectedIndex < 0) templateOs.SelectedItem = "Windows2016";
@@ -208,12 +211,13 @@ namespace TlsWorkbench
             }
             // Shows the title, a blank line, then the body. The whole text is reset to the base
             // font first, so the bold heading from an earlier topic doesn't carry over, and then
-            // only the title's characters are made bold at 11 pt.
+            // only the title's characters are made bold at 11 pt. The heading font is not disposed
+            // here: Mono's RichTextBox keeps drawing with the Font object it is given.
             helpText.Text = topic.Title + Environment.NewLine + Environment.NewLine + topic.Body;
             helpText.SelectAll();
             helpText.SelectionFont = helpText.Font;
             helpText.Select(0, topic.Title.Length);
-            using Font heading = new(helpText.Font.FontFamily, 11f, FontStyle.Bold);
+            Font heading = new(helpText.Font.FontFamily, 11f, FontStyle.Bold);
             helpText.SelectionFont = heading;
             helpText.Select(0, 0);
             helpText.ScrollToCaret();
