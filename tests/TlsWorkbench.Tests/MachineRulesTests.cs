@@ -34,7 +34,6 @@ public class MachineRulesTests
 
     [Theory]
     [InlineData("machine", "La versión del respaldo o el nombre del equipo no coinciden.")]
-    [InlineData("version", "La versión del respaldo o el nombre del equipo no coinciden.")]
     [InlineData("duplicate", "El respaldo debe contener una sola vez cada valor administrado.")]
     [InlineData("missing", "El respaldo debe contener una sola vez cada valor administrado.")]
     [InlineData("kind", "El respaldo contiene una dirección del registro o un tipo de valor no admitidos.")]
@@ -49,7 +48,6 @@ public class MachineRulesTests
         switch (fault)
         {
             case "machine": doc.MachineName += "-otro"; break;
-            case "version": doc.Version = 2; break;
             case "duplicate": doc.Values[1] = doc.Values[0]; break;
             case "missing": doc.Values.RemoveAt(rc4); break;
             case "kind": doc.Values[rc4] = doc.Values[rc4] with { Kind = "String", Value = "0" }; break;

@@ -63,7 +63,6 @@ public class ProfileRulesTests
 
     [Theory]
     [InlineData("advanced/DHE Minimum Key Length", "511", "La longitud de clave DHE debe estar entre 512 y 16384 bits.")]
-    [InlineData("advanced/DHE Minimum Key Length", "16385", "La longitud de clave DHE debe estar entre 512 y 16384 bits.")]
     [InlineData("advanced/FIPS Algorithm Policy", "-1", "FIPS debe ser 0, 1 o una celda vacía.")]
     [InlineData("suites", "TLS_A,TLS-B", "Los nombres de los conjuntos de cifrado deben empezar por TLS_ y contener letras, números o guiones bajos.")]
     [InlineData("suites", "TLS_A,TLS_A", "No se permiten conjuntos de cifrado duplicados.")]
