@@ -25,6 +25,14 @@ sealed class Sandbox : IDisposable
     public WindowsRegistryStore Store => new(Registry.CurrentUser, Prefix);
     public string File(string name) => Path.Combine(Folder, name);
     public string? Value(string key, string name) => Store.Read(key, name).Value;
+    /// <summary>Runs a window test with this folder as the working folder.</summary>
+    public void RunInFolder(Action<MainForm> test)
+    {
+        string folder = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Folder;
+        try { Ui.Run(test); }
+        finally { Environment.CurrentDirectory = folder; }
+    }
     public void Dispose()
     {
         Machine.Store = previous;

@@ -19,20 +19,14 @@ public class WindowTests
     {
         using var box = new Sandbox();
         Profile.Preset("best").Save(box.File("b.ictpl"));
-        string folder = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = box.Folder;
-        try
+        box.RunInFolder(form =>
         {
-            Ui.Run(form =>
-            {
-                Assert.Equal("Listo · Los cambios se preparan sin modificar el equipo", form.Find<Label>("status").Text);
-                Assert.Equal("Sin título", form.Find<TextBox>("profileName").Text);
-                Assert.Equal(box.File("b.ictpl"), form.Find<ComboBox>("discovered").SelectedItem);
-                Assert.Equal(HelpContent.Topics.Count, form.Find<ListBox>("helpTopics").Items.Count);
-                Assert.All(form.Find<CheckedListBox>("ciphersList").Items.Cast<object>(), (_, i) => Assert.Equal(CheckState.Indeterminate, form.Find<CheckedListBox>("ciphersList").GetItemCheckState(i)));
-            });
-        }
-        finally { Environment.CurrentDirectory = folder; }
+            Assert.Equal("Listo · Los cambios se preparan sin modificar el equipo", form.Find<Label>("status").Text);
+            Assert.Equal("Sin título", form.Find<TextBox>("profileName").Text);
+            Assert.Equal(box.File("b.ictpl"), form.Find<ComboBox>("discovered").SelectedItem);
+            Assert.Equal(HelpContent.Topics.Count, form.Find<ListBox>("helpTopics").Items.Count);
+            Assert.All(form.Find<CheckedListBox>("ciphersList").Items.Cast<object>(), (_, i) => Assert.Equal(CheckState.Indeterminate, form.Find<CheckedListBox>("ciphersList").GetItemCheckState(i)));
+        });
     }
 
     [Fact]
@@ -102,54 +96,42 @@ public class WindowTests
     {
         using var box = new Sandbox();
         File.WriteAllText(box.File("parcial.ictpl"), "<iisCryptoTemplate version=\"3\"><header><name>Parcial</name><author>Ana</author></header><schannel><ciphers><templateItem name=\"AES 128/128\" value=\"0\" /></ciphers></schannel></iisCryptoTemplate>");
-        string folder = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = box.Folder;
-        try
+        box.RunInFolder(form =>
         {
-            Ui.Run(form =>
-            {
-                form.Find<ComboBox>("templateOs").SelectedItem = "Windows2022";
-                form.Press("strictPresetButton");
-                Assert.Equal("Estricto", form.Find<TextBox>("profileName").Text);
-                Assert.Equal("Perfil histórico de 2020 preparado: Estricto", form.Find<Label>("status").Text);
-                Assert.Equal("TLS_AES_256_GCM_SHA384", form.Find<CheckedListBox>("suites").CheckedItems[0]);
-                // The preset counts as pending work, so loading over it asks first; No keeps it.
-                Ui.Answer(DialogResult.No);
-                form.Press("loadDiscoveredButton");
-                Assert.Equal("Estricto", form.Find<TextBox>("profileName").Text);
-                Ui.Answer(DialogResult.Yes);
-                form.Press("loadDiscoveredButton");
-                Assert.Equal(("Parcial", "Ana"), (form.Find<TextBox>("profileName").Text, form.Find<TextBox>("author").Text));
-                Assert.Equal("0", Row(form, "settings", "AES 128/128").Cells[2].Value);
-                Assert.Equal("2048", Row(form, "advanced", "DHE Minimum Key Length").Cells[2].Value);
-            });
-        }
-        finally { Environment.CurrentDirectory = folder; }
+            form.Find<ComboBox>("templateOs").SelectedItem = "Windows2022";
+            form.Press("strictPresetButton");
+            Assert.Equal("Estricto", form.Find<TextBox>("profileName").Text);
+            Assert.Equal("Perfil histórico de 2020 preparado: Estricto", form.Find<Label>("status").Text);
+            Assert.Equal("TLS_AES_256_GCM_SHA384", form.Find<CheckedListBox>("suites").CheckedItems[0]);
+            // The preset counts as pending work, so loading over it asks first; No keeps it.
+            Ui.Answer(DialogResult.No);
+            form.Press("loadDiscoveredButton");
+            Assert.Equal("Estricto", form.Find<TextBox>("profileName").Text);
+            Ui.Answer(DialogResult.Yes);
+            form.Press("loadDiscoveredButton");
+            Assert.Equal(("Parcial", "Ana"), (form.Find<TextBox>("profileName").Text, form.Find<TextBox>("author").Text));
+            Assert.Equal("0", Row(form, "settings", "AES 128/128").Cells[2].Value);
+            Assert.Equal("2048", Row(form, "advanced", "DHE Minimum Key Length").Cells[2].Value);
+        });
     }
 
     [Fact]
     public void LocalSitesListsTheHttpsBindingsOfApplicationHostConfig()
     {
         using var box = new Sandbox();
-        string folder = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = box.Folder;
-        try
+        box.RunInFolder(form =>
         {
-            Ui.Run(form =>
-            {
-                form.Press("refreshSitesButton");
-                Assert.Equal("Se encontraron 0 enlaces HTTPS de IIS", form.Find<Label>("status").Text);
-                string config = Directory.CreateDirectory(Path.Combine(box.Folder, "System32", "inetsrv", "config")).FullName;
-                File.WriteAllText(Path.Combine(config, "applicationHost.config"), "<configuration><system.applicationHost><sites>"
-                    + "<site name=\"Tienda\"><bindings><binding protocol=\"https\" bindingInformation=\"*:443:tienda.ejemplo.org\" /><binding protocol=\"http\" bindingInformation=\"*:80:\" /></bindings></site>"
-                    + "<site name=\"Intranet\"><bindings><binding protocol=\"https\" bindingInformation=\"*:8443:\" /></bindings></site>"
-                    + "<site name=\"Vacio\" /></sites></system.applicationHost></configuration>");
-                form.Press("refreshSitesButton");
-                Assert.Equal(["Tienda | *:443:tienda.ejemplo.org", "Intranet | *:8443:"], form.Find<ListBox>("sites").Items.Cast<string>());
-                Assert.Equal("Se encontraron 2 enlaces HTTPS de IIS", form.Find<Label>("status").Text);
-            });
-        }
-        finally { Environment.CurrentDirectory = folder; }
+            form.Press("refreshSitesButton");
+            Assert.Equal("Se encontraron 0 enlaces HTTPS de IIS", form.Find<Label>("status").Text);
+            string config = Directory.CreateDirectory(Path.Combine(box.Folder, "System32", "inetsrv", "config")).FullName;
+            File.WriteAllText(Path.Combine(config, "applicationHost.config"), "<configuration><system.applicationHost><sites>"
+                + "<site name=\"Tienda\"><bindings><binding protocol=\"https\" bindingInformation=\"*:443:tienda.ejemplo.org\" /><binding protocol=\"http\" bindingInformation=\"*:80:\" /></bindings></site>"
+                + "<site name=\"Intranet\"><bindings><binding protocol=\"https\" bindingInformation=\"*:8443:\" /></bindings></site>"
+                + "<site name=\"Vacio\" /></sites></system.applicationHost></configuration>");
+            form.Press("refreshSitesButton");
+            Assert.Equal(["Tienda | *:443:tienda.ejemplo.org", "Intranet | *:8443:"], form.Find<ListBox>("sites").Items.Cast<string>());
+            Assert.Equal("Se encontraron 2 enlaces HTTPS de IIS", form.Find<Label>("status").Text);
+        });
     }
 
     [Fact]
