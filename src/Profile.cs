@@ -23,7 +23,7 @@ public sealed class Profile
       else if(s.Group=="advanced"){if(v!="0"&&v!="1")throw new FormatException("FIPS debe ser 0, 1 o una celda vacía.");}
       else if(v!="0"&&v!="1"&&v!="-1")throw new FormatException(UiText.SettingName(s.Name)+": utiliza 0, 1, -1 o una celda vacía.");}
     if(!SuitesDefault&&Suites.Count==0)throw new FormatException("La lista personalizada de conjuntos de cifrado no puede estar vacía.");
-    if(Suites.Any(s=>!Regex.IsMatch(s,"^TLS_[A-Za-z0-9_]+$")))throw new FormatException("Los nombres de los conjuntos de cifrado deben empezar por TLS_ y contener letras, números o guiones bajos.");
+    if(Suites.Any(s=>!Regex.IsMatch(s,@"^TLS_[A-Za-z0-9_]+\z")))throw new FormatException("Los nombres de los conjuntos de cifrado deben empezar por TLS_ y contener letras, números o guiones bajos.");
     if(Suites.Distinct(StringComparer.Ordinal).Count()!=Suites.Count)throw new FormatException("No se permiten conjuntos de cifrado duplicados.");
     // The limit applies to the comma-joined form that Save writes. For example, two 20-character
     // names give 41 characters.

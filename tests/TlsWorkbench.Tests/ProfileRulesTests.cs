@@ -65,6 +65,7 @@ public class ProfileRulesTests
     [InlineData("advanced/DHE Minimum Key Length", "511", "La longitud de clave DHE debe estar entre 512 y 16384 bits.")]
     [InlineData("advanced/FIPS Algorithm Policy", "-1", "FIPS debe ser 0, 1 o una celda vacía.")]
     [InlineData("suites", "TLS_A,TLS-B", "Los nombres de los conjuntos de cifrado deben empezar por TLS_ y contener letras, números o guiones bajos.")]
+    [InlineData("suites", "TLS_A\n", "Los nombres de los conjuntos de cifrado deben empezar por TLS_ y contener letras, números o guiones bajos.")]
     [InlineData("suites", "TLS_A,TLS_A", "No se permiten conjuntos de cifrado duplicados.")]
     [InlineData("suites", "", "La lista personalizada de conjuntos de cifrado no puede estar vacía.")]
     public void ValidateRefusesValuesOutOfTheirRange(string id, string value, string message)
